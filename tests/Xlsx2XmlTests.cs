@@ -36,6 +36,16 @@ namespace Tests
             }, ReadValid(folder, "products", "Products"));
         }
 
+        [Fact]
+        public void AnOutputNameWithNoDotGetsItsSchemaBesideIt()
+        {
+            string folder = ProgramRun.Setup("004_xlsx2xml");
+            ProgramRun.Run(folder, "xlsx2xml.exe", "Книга1", "products", "2", "2", "2");
+
+            Assert.Equal("Products", XDocument.Load(Path.Combine(folder, "products")).Root.Name.LocalName);
+            Assert.Equal("Products", XDocument.Load(Path.Combine(folder, "products.xsd")).Root.Attribute("id").Value);
+        }
+
         [Theory]
         [InlineData("1", "9")]
         [InlineData("7", "1")]

@@ -68,11 +68,9 @@ namespace xlsx2xml
                 outXmlName = inputFileName.Substring(0, index) + ".xml";
             }
 
-            // The output name must contain a dot. Otherwise LastIndexOf returns -1, and
-            // Substring(0, -1) throws before the try block is reached, so no error message is
-            // printed.
+            // An output name with no dot keeps its whole name before ".xsd".
             index = outXmlName.LastIndexOf('.');
-            outXsdName = outXmlName.Substring(0, index) + ".xsd";
+            outXsdName = outXmlName.Substring(0, index == -1 ? outXmlName.Length : index) + ".xsd";
 
             bool progressCompleted = false;
 
