@@ -46,9 +46,7 @@ namespace testTranse
             // Print exception message
             catch (Exception e)
             {
-                string r;
-                r = "*** Error: " + e.ToString();
-                Console.WriteLine(r);
+                Console.WriteLine("*** Error: " + e.ToString());
             }
             if (isTransf) Console.WriteLine("Transformation successfully completed!");
             // Press any key
