@@ -44,8 +44,8 @@ namespace xlsx2html
             bool flgSuccess;
             StringBuilder sbXmlString;
             Encoding enc;
-            string stmZero;
-            int iZero;
+            string strXmlPI;
+            int intFirstPos;
 
             // Get command line arguments
             if (args.Length > 0)
@@ -78,8 +78,8 @@ namespace xlsx2html
             enc = Encoding.GetEncoding(ENCODING_NAME);
             // This holds the XML declaration with the UTF-8 encoding name; it replaces whatever
             // precedes the first '<' of the extracted sheet XML before that XML is reparsed.
-            stmZero = sbXmlString.AppendFormat(XML_PI_FORMAT, ENCODING_NAME).ToString();
-            iZero = -1;
+            strXmlPI = sbXmlString.AppendFormat(XML_PI_FORMAT, ENCODING_NAME).ToString();
+            intFirstPos = -1;
 
             // Open package
 
@@ -198,12 +198,12 @@ namespace xlsx2html
                             // Everything before the first '<' is dropped, such as a byte-order
                             // mark that the UTF-8 encoding may write. No '<' means the transform
                             // produced no markup.
-                            iZero = strXmlSheetString.IndexOf('<');
-                            if (iZero != -1)
+                            intFirstPos = strXmlSheetString.IndexOf('<');
+                            if (intFirstPos != -1)
                             {
                                 // The extracted data gets a fixed declaration in front so that
                                 // LoadXml below receives a full document.
-                                strXmlSheetString = stmZero + strXmlSheetString.Substring(iZero);
+                                strXmlSheetString = strXmlPI + strXmlSheetString.Substring(intFirstPos);
                             }
                             else
                             {
@@ -250,10 +250,10 @@ namespace xlsx2html
                             strXmlHtmlString = sbXmlString.ToString();
                             // The same trimming as for the sheet output, but no declaration is
                             // added, so the saved page starts at its first tag.
-                            iZero = strXmlHtmlString.IndexOf('<');
-                            if (iZero != -1)
+                            intFirstPos = strXmlHtmlString.IndexOf('<');
+                            if (intFirstPos != -1)
                             {
-                                strXmlHtmlString = strXmlHtmlString.Substring(iZero);
+                                strXmlHtmlString = strXmlHtmlString.Substring(intFirstPos);
                             }
                             else
                             {
